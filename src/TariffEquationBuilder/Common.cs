@@ -1,0 +1,5 @@
+namespace BelneLia.ATUTariffEquationEditor
+{
+    [System.Runtime.InteropServices.ComVisible(false)]
+    public delegate void ButtonClick(bool CancelChanges);
+}
