@@ -240,6 +240,20 @@ namespace BelneLia.ATUTariffEquationEditor
 				eventSink = new CostEquationEvent();
 			}
 			eventSrc = eventSink;
+			eventSrc.OnClickButton += new ButtonClick(eventSrc_OnClickButton);
+		}
+
+		private void eventSrc_OnClickButton(bool CancelChanges)
+		{
+			if (CancelChanges)
+			{
+				atudmDataManager.Tariff_Data.tblCostEquation.RejectChanges();
+			}
+			else
+			{
+				SetEquationNames();
+				SaveData(false);
+			}
 		}
 
 		public virtual void SetCurrentContractTier(string ctrctName, string tierName, bool IsFixedCost)
