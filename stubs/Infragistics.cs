@@ -241,15 +241,13 @@ namespace Infragistics.Win.UltraWinGrid
 				if (e.KeyCode == Keys.Delete && BeforeRowsDeleted != null && m_View.SelectedRows.Count > 0)
 					BeforeRowsDeleted(this, new BeforeRowsDeletedEventArgs { Rows = m_View.SelectedRows.Cast<DataGridViewRow>().Select(r => new UltraGridRow(this, r)).ToArray() });
 			};
-			m_View.CellFormatting += delegate(object sender, DataGridViewCellFormattingEventArgs e)
+			m_View.RowPrePaint += delegate(object sender, DataGridViewRowPrePaintEventArgs e)
 			{
 				DataGridViewRow row = m_View.Rows[e.RowIndex];
-				DataRowView drv = row.DataBoundItem as DataRowView;
-				if (drv != null)
-				{
-					row.ErrorText = drv.Row.RowError;
-					row.Cells[e.ColumnIndex].ErrorText = drv.Row.GetColumnError(m_View.Columns[e.ColumnIndex].Name);
-				}
+				DataRow dataRow = ((DataRowView)row.DataBoundItem).Row;
+				row.ErrorText = dataRow.RowError;
+				foreach (DataGridViewCell cell in row.Cells)
+					cell.ErrorText = dataRow.GetColumnError(cell.OwningColumn.Name);
 			};
 			m_AddButton.Text = "Add row";
 			m_AddButton.Dock = DockStyle.Bottom;
