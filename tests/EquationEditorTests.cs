@@ -222,7 +222,7 @@ public class EquationEditorTests : IDisposable
 		Assert.Equal("Commercial.Tier2.Fixed Cost", costNames[2]);
 		Assert.False(m_Control.RetrieveCostValues(ref none, ref costNames));
 
-		Equation("Commercial.Tier2.Fixed Cost").RHSValue = "";
+		Equation("Commercial.Tier2.Fixed Cost")["RHSValue"] = "";
 		Assert.False(m_Control.RetrieveCostValues(ref costValues, ref costNames));
 	}
 

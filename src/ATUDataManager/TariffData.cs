@@ -64,11 +64,11 @@ namespace BelneLia.ATUDataManager.TariffData
 		{
 		}
 
-		public string ContractID { get { return (string)this["ContractID"]; } set { this["ContractID"] = value; } }
-		public string TierID { get { return (string)this["TierID"]; } set { this["TierID"] = value; } }
-		public string CostType { get { return (string)this["CostType"]; } set { this["CostType"] = value; } }
+		public string ContractID { get { return (string)this["ContractID"]; } }
+		public string TierID { get { return (string)this["TierID"]; } }
+		public string CostType { get { return (string)this["CostType"]; } }
 		public string EquationString { get { return (string)this["EquationString"]; } set { this["EquationString"] = value; } }
-		public string RHSValue { get { return (string)this["RHSValue"]; } set { this["RHSValue"] = value; } }
+		public string RHSValue { get { return (string)this["RHSValue"]; } }
 		public string EquationName { get { return (string)this["EquationName"]; } set { this["EquationName"] = value; } }
 	}
 
