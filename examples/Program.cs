@@ -52,6 +52,10 @@ static class Program
 				Console.WriteLine(costNames[i] + " = " + costValues[i]);
 			}
 		}
+		else
+		{
+			Console.WriteLine("The cost values are not available.");
+		}
 		control.UnloadEvaluationEngine();
 	}
 }

@@ -146,7 +146,10 @@ public class EquationEditorTests : IDisposable
 		Assert.False(row.HasErrors);
 
 		m_Box.TextBox.Text = "DemandCharge +";
-		Assert.Equal("0", row.RHSValue);
+		Assert.Equal("", row.RHSValue);
+		double[] costValues = new double[3];
+		string[] costNames = new string[3];
+		Assert.False(m_Control.RetrieveCostValues(ref costValues, ref costNames));
 		Assert.Contains("Missing operand", row.GetColumnError("EquationString"));
 		Assert.NotEqual("", row.RowError);
 
@@ -235,8 +238,8 @@ public class EquationEditorTests : IDisposable
 		Assert.Equal("0.132", row.RHSValue);
 
 		m_Box.TextBox.Text = "EnergyRate +";
-		Assert.Equal("0", row.RHSValue);
-		Assert.False(row.HasErrors);
+		Assert.Equal("", row.RHSValue);
+		Assert.True(row.HasErrors);
 
 		Assert.True(m_Control.UnloadEvaluationEngine());
 		m_Box.TextBox.Text = "TaxRate";
@@ -302,6 +305,6 @@ public class EquationEditorTests : IDisposable
 		Assert.Equal(-0.25, evaluator.EvaluateEx("(1 - 2) / 4"));
 		Assert.Contains("closing parenthesis", Assert.ThrowsAny<Exception>(() => evaluator.EvaluateEx("2 * (3")).Message);
 		Assert.Contains("CustomerChargeX", Assert.ThrowsAny<Exception>(() => evaluator.EvaluateEx("CustomerChargeX")).Message);
-		Assert.Equal(0.0, evaluator.Evaluate("CustomerChargeX"));
+		Assert.ThrowsAny<Exception>(() => evaluator.Evaluate("CustomerChargeX"));
 	}
 }

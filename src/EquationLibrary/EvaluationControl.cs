@@ -41,7 +41,11 @@ namespace BelneLia.EquationLibrary
 				m_Excel = new Microsoft.Office.Interop.Excel.Application();
 			}
 			object result = m_Excel.Evaluate(SubstituteVariables(equation));
-			return result is double ? (double)result : 0;
+			if (!(result is double))
+			{
+				throw new ArgumentException("Excel cannot evaluate the equation.");
+			}
+			return (double)result;
 		}
 
 		public void UnloadExcel()

@@ -183,27 +183,27 @@ namespace BelneLia.ATUTariffEquationEditor
 			dr.ClearErrors();
 			if (dr.RowState != DataRowState.Deleted)
 			{
-				if (m_UseExcel == true)
+				try
 				{
-					dVal = EvalControl.Evaluate((string)dr["EquationString"]);
-				}
-				else
-				{
-					try
+					if (m_UseExcel == true)
+					{
+						dVal = EvalControl.Evaluate((string)dr["EquationString"]);
+					}
+					else
 					{
 						dVal = EvalControl.EvaluateEx((string)dr["EquationString"]);
 					}
-					catch (System.Exception ex)
-					{
-						SetErrorProviderInformation(dr,
-							"The equation contains errors. See Equation fields exclamation for details.",
-							"EquationString",
-							ex.Message,
-							true);
-						bSuccess = false;
-					}
 				}
-				string sVal = dVal.ToString();
+				catch (System.Exception ex)
+				{
+					SetErrorProviderInformation(dr,
+						"The equation contains errors. See Equation fields exclamation for details.",
+						"EquationString",
+						ex.Message,
+						true);
+					bSuccess = false;
+				}
+				string sVal = bSuccess ? dVal.ToString() : "";
 				if (sVal != (string)dr["RHSValue"])
 				{
 					dr["RHSValue"] = sVal;
