@@ -21,7 +21,7 @@ namespace BelneLia.ATUTariffEquationEditor
 		{
 			get
 			{
-				return "38.0";
+				return ProductAttributes.sProductVersion;
 			}
 		}
 
