@@ -122,16 +122,16 @@ namespace BelneLia.ATUTariffEquationEditor
 
 				if (m_CurrentCostType != string.Empty && m_CurrentTierName != string.Empty && m_CurrentContractName != string.Empty)
 				{
-					((Control)eqEquationGrid).Text = string.Format("Contract: {0} Tier: {1} Cost Type: {2}", m_CurrentContractName, m_CurrentTierName, m_CurrentCostType);
+					eqEquationGrid.Text = string.Format("Contract: {0} Tier: {1} Cost Type: {2}", m_CurrentContractName, m_CurrentTierName, m_CurrentCostType);
 				}
 				else
 				{
-					((Control)eqEquationGrid).Text = string.Empty;
+					eqEquationGrid.Text = string.Empty;
 				}
 
 				if (m_CurrentCostType != string.Empty && m_CurrentTierName != string.Empty && m_CurrentContractName != string.Empty)
 				{
-					BelneLia.ATUDataManager.TariffData.tblCostEquationRow[] dr = (BelneLia.ATUDataManager.TariffData.tblCostEquationRow[])atudmDataManager.Tariff_Data.tblCostEquation.Select("EquationName='" + EscapeFilterValue(string.Format("{0}.{1}.{2}", m_CurrentContractName, m_CurrentTierName, m_CurrentCostType)) + "'");
+					tblCostEquationRow[] dr = (tblCostEquationRow[])atudmDataManager.Tariff_Data.tblCostEquation.Select("EquationName='" + EscapeFilterValue(string.Format("{0}.{1}.{2}", m_CurrentContractName, m_CurrentTierName, m_CurrentCostType)) + "'");
 					if (dr.Length == 0)
 					{
 						System.Data.DataRow adr = atudmDataManager.Tariff_Data.tblCostEquation.NewRow();
@@ -517,7 +517,7 @@ namespace BelneLia.ATUTariffEquationEditor
 
 			#region Contracts ValueList binding
 			ValueList ctrctValueList = new ValueList();
-			foreach (BelneLia.ATUDataManager.TariffData.tblContractsRow dr in atudmDataManager.Tariff_Data.tblContracts.Rows)
+			foreach (tblContractsRow dr in atudmDataManager.Tariff_Data.tblContracts.Rows)
 			{
 				if (dr.RowState != DataRowState.Deleted)
 				{
@@ -689,8 +689,7 @@ namespace BelneLia.ATUTariffEquationEditor
 
 			if (e.Cell.Column.Header.Caption == "Equation")
 			{
-				double dTemp = EvalControl.Evaluate((string)e.Cell.Value.ToString());
-				e.Cell.Row.Cells["RHSValue"].Value = dTemp;
+				e.Cell.Row.Cells["RHSValue"].Value = EvalControl.Evaluate(e.Cell.Value.ToString());
 			}
 		}
 
@@ -698,7 +697,7 @@ namespace BelneLia.ATUTariffEquationEditor
 		{
 			if (eqEquationGrid.ActiveRow != null)
 			{
-				eqnTextBox.TextBox.Text = ((eqEquationGrid.ActiveRow.Cells["EquationString"].Value).ToString());
+				eqnTextBox.TextBox.Text = eqEquationGrid.ActiveRow.Cells["EquationString"].Value.ToString();
 			}
 		}
 
