@@ -617,44 +617,44 @@ namespace BelneLia.ATUTariffEquationEditor
 
 		private void eqEquationGrid_InitializeLayout(object sender, Infragistics.Win.UltraWinGrid.InitializeLayoutEventArgs e)
 		{
-			foreach (UltraGridColumn dr in eqEquationGrid.DisplayLayout.Bands[0].Columns)
+			foreach (UltraGridColumn column in eqEquationGrid.DisplayLayout.Bands[0].Columns)
 			{
-				dr.Hidden = true;
-				dr.Header.Appearance.TextHAlign = Infragistics.Win.HAlign.Center;
-				switch (dr.Key)
+				column.Hidden = true;
+				column.Header.Appearance.TextHAlign = Infragistics.Win.HAlign.Center;
+				switch (column.Key)
 				{
 					case "ContractID":
-						dr.Hidden = false;
-						dr.Header.Caption = "Contract";
-						dr.Header.VisiblePosition = 0;
+						column.Hidden = false;
+						column.Header.Caption = "Contract";
+						column.Header.VisiblePosition = 0;
 						break;
 					case "TierID":
-						dr.Hidden = false;
-						dr.Header.Caption = "Tier";
-						dr.Header.VisiblePosition = 1;
+						column.Hidden = false;
+						column.Header.Caption = "Tier";
+						column.Header.VisiblePosition = 1;
 						break;
 					case "CostType":
-						dr.Hidden = false;
-						dr.Header.Caption = "Type";
-						dr.Header.VisiblePosition = 2;
+						column.Hidden = false;
+						column.Header.Caption = "Type";
+						column.Header.VisiblePosition = 2;
 						break;
 					case "RHSValue":
-						dr.Hidden = false;
-						dr.Header.Caption = "Value";
-						dr.Header.VisiblePosition = 4;
-						dr.DefaultCellValue = "";
+						column.Hidden = false;
+						column.Header.Caption = "Value";
+						column.Header.VisiblePosition = 4;
+						column.DefaultCellValue = "";
 						break;
 					case "EquationString":
-						dr.Hidden = false;
-						dr.Header.Caption = "Equation";
-						dr.Header.VisiblePosition = 3;
-						dr.CellActivation = Infragistics.Win.UltraWinGrid.Activation.Disabled;
-						dr.DefaultCellValue = "";
+						column.Hidden = false;
+						column.Header.Caption = "Equation";
+						column.Header.VisiblePosition = 3;
+						column.CellActivation = Infragistics.Win.UltraWinGrid.Activation.Disabled;
+						column.DefaultCellValue = "";
 						break;
 					case "Notes":
-						dr.Hidden = false;
-						dr.Header.Caption = "Notes";
-						dr.Header.VisiblePosition = 5;
+						column.Hidden = false;
+						column.Header.Caption = "Notes";
+						column.Header.VisiblePosition = 5;
 						break;
 				}
 			}
